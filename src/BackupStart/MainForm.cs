@@ -48,13 +48,11 @@ namespace BackupStart
 
             Panel panel = new Panel { Location = new Point(20, 96), Size = new Size(600, 300), BackColor = Theme.Panel };
             panel.Controls.Add(new Label { Text = L.T("Backup-Einstellungen", "Backup settings"), ForeColor = Theme.Text, Font = new Font("Segoe UI Semibold", 10), AutoSize = true, Location = new Point(16, 13) });
-            TextBox source = FolderRow(panel, 44, L.T("Quellordner", "Source folder"), _settings.SourceFolder);
-            TextBox destination = FolderRow(panel, 106, L.T("Zielordner", "Destination folder"), _settings.DestinationFolder);
-            ((Button)source.Tag).Click += delegate { if (ChooseFolder(source)) { _settings.SourceFolder = source.Text; _settings.Save(); } };
-            ((Button)destination.Tag).Click += delegate { if (ChooseFolder(destination)) { _settings.DestinationFolder = destination.Text; _settings.Save(); } };
+            FolderRow(panel, 44, L.T("Quellordner", "Source folder"), _settings.SourceFolder, delegate(string path) { _settings.SourceFolder = path; });
+            FolderRow(panel, 106, L.T("Zielordner", "Destination folder"), _settings.DestinationFolder, delegate(string path) { _settings.DestinationFolder = path; });
 
             panel.Controls.Add(new Label { Text = L.T("Aufzubewahrende Versionen", "Versions to retain"), ForeColor = Theme.Muted, AutoSize = true, Location = new Point(16, 168) });
-            NumericUpDown retention = new NumericUpDown { Minimum = 1, Maximum = 10, Value = Math.Max(1, Math.Min(10, _settings.RetentionCount)), Location = new Point(16, 190), Width = 80, BackColor = Theme.Secondary, ForeColor = Theme.Text };
+            NumericUpDown retention = new NumericUpDown { Minimum = 1, Maximum = 10, Value = _settings.RetentionCount, Location = new Point(16, 190), Width = 80, BackColor = Theme.Secondary, ForeColor = Theme.Text };
             retention.ValueChanged += delegate { _settings.RetentionCount = (int)retention.Value; _settings.Save(); };
             panel.Controls.Add(retention);
 
@@ -86,7 +84,7 @@ namespace BackupStart
             ResumeLayout();
         }
 
-        private static TextBox FolderRow(Panel panel, int top, string caption, string value)
+        private void FolderRow(Panel panel, int top, string caption, string value, Action<string> store)
         {
             panel.Controls.Add(new Label { Text = caption, ForeColor = Theme.Muted, AutoSize = true, Location = new Point(16, top) });
             TextBox box = Theme.TextBox(true);
@@ -95,20 +93,17 @@ namespace BackupStart
             box.Text = value ?? "";
             Button browse = Theme.Button(L.T("DURCHSUCHEN", "BROWSE"), 120, false);
             browse.Location = new Point(464, top + 20);
-            box.Tag = browse;
+            browse.Click += delegate
+            {
+                using (FolderBrowserDialog dialog = new FolderBrowserDialog { SelectedPath = box.Text, ShowNewFolderButton = true })
+                {
+                    if (dialog.ShowDialog(this) != DialogResult.OK) return;
+                    box.Text = dialog.SelectedPath;
+                    store(dialog.SelectedPath); _settings.Save();
+                }
+            };
             panel.Controls.Add(box);
             panel.Controls.Add(browse);
-            return box;
-        }
-
-        private bool ChooseFolder(TextBox box)
-        {
-            using (FolderBrowserDialog dialog = new FolderBrowserDialog { SelectedPath = box.Text, ShowNewFolderButton = true })
-            {
-                if (dialog.ShowDialog(this) != DialogResult.OK) return false;
-                box.Text = dialog.SelectedPath;
-                return true;
-            }
         }
 
         private void OpenSettings()
