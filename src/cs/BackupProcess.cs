@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace BackupStart {
     internal sealed class BackupResult { public bool Success; public string Message; public string VersionPath; }
@@ -27,7 +28,7 @@ namespace BackupStart {
                 string incomplete = finalPath + ".incomplete";
                 Directory.CreateDirectory(incomplete);
 
-                ProcessStartInfo start = new ProcessStartInfo("robocopy", "\"" + source + "\" \"" + incomplete + "\" /E /R:1 /W:1") { UseShellExecute = false, CreateNoWindow = true };
+                ProcessStartInfo start = new ProcessStartInfo("robocopy", "\"" + Regex.Replace(source, @"(\\+)$", "$1$1") + "\" \"" + incomplete + "\" /E /R:1 /W:1") { UseShellExecute = false, CreateNoWindow = true };
                 int exitCode;
                 using (Process robocopy = Process.Start(start)) { robocopy.WaitForExit(); exitCode = robocopy.ExitCode; }
                 if (exitCode >= 8)

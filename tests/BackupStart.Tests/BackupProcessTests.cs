@@ -42,6 +42,19 @@ namespace BackupStart
         }
 
         [Fact]
+        public void SourceEndingInABackslashReachesRobocopyIntact()
+        {
+            BackupSettings settings = NewSettings();
+            string source = settings.SourceFolder + "\\";   // as a drive root such as C:\ ends
+            Directory.Move(settings.SourceFolder, source);
+            settings.SourceFolder = source;
+            BackupResult result = BackupProcess.Run(settings);
+
+            Assert.True(result.Success, result.Message);
+            Assert.True(File.Exists(Path.Combine(result.VersionPath, "a.txt")));
+        }
+
+        [Fact]
         public void RetentionKeepsTheNewestManagedVersionsAndNeverTouchesOthers()
         {
             BackupSettings settings = NewSettings();
