@@ -1,16 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
-using System.Drawing.Drawing2D;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Security.Principal;
-using System.Security.Cryptography;
-using System.Web.Script.Serialization;
-using System.Windows.Forms;
 
 namespace BackupStart
 {

@@ -1,14 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.CodeDom.Compiler;
-using System.ComponentModel;
-using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Linq;
-using System.Security.Principal;
-using System.Security.Cryptography;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
 namespace BackupStart
