@@ -36,7 +36,7 @@ namespace BackupStart
                     if (key == "Source") s.SourceFolder = value;
                     else if (key == "Destination") s.DestinationFolder = value;
                     else if (key == "Startup") s.RunAtStartup = value == "1";
-                    else if (key == "Retention") { int years; if (int.TryParse(value, out years)) s.RetentionCount = Math.Max(1, Math.Min(10, years)); }
+                    else if (key == "Retention") { int count; if (int.TryParse(value, out count)) s.RetentionCount = Math.Max(1, Math.Min(10, count)); }
                     else if (key == "Language") s.Language = string.Equals(value, "en", StringComparison.OrdinalIgnoreCase) ? "en" : "de";
                     else if (key == "ShowStartupInfo") s.ShowStartupInfo = value != "0";
                     else if (key == "BackupSetId" && IsValidSetId(value)) s.BackupSetId = value.ToLowerInvariant();

@@ -51,7 +51,7 @@ namespace BackupStart {
             });
             Button def = Theme.Button(L.T("STANDARDFARBEN", "DEFAULT COLORS"), 160, false); def.Location = new Point(330, 395);
             def.Click += delegate {
-                ApplyPreset("builtin-allador-standard");
+                ApplyPreset(ThemePresetStore.StandardId);
                 _colorInfo.Text = L.T("Standardfarben wiederhergestellt.", "Default colors restored.");
             };
             tab.Controls.Add(def);
@@ -233,8 +233,7 @@ namespace BackupStart {
             foreach (string key in ThemePalette.Keys) bad.Set(key, lowContrast);
             List<string> changed; bad.EnsureAccessible(out changed);
             SelectedTheme = bad; RefreshColors(); Application.DoEvents();
-            bool valid = changed.Count > 0 && ThemePalette.Contrast(bad.Text, bad.Background) >= 4.5 && _colorButtons.Count == ThemePalette.Keys.Length && _preview.Controls.Count >= 3 && _presetCombo.Items.Count >= 4 && _showStartupInfo != null;
-            return valid;
+            return changed.Count > 0 && ThemePalette.Contrast(bad.Text, bad.Background) >= 4.5 && _colorButtons.Count == ThemePalette.Keys.Length && _preview.Controls.Count >= 3 && _presetCombo.Items.Count >= 4 && _showStartupInfo != null;
         }
     }
 }
